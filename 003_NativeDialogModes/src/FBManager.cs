@@ -137,8 +137,8 @@ public class FBManager : MonoBehaviour
             // The player's own id is added so their score appears among the friends' scores; at
             // most 50 records come back, highest first.
             List<JALMEZA.Gaming.Scores.RecordID> listIDs = new List<JALMEZA.Gaming.Scores.RecordID>(JALMEZA.Gaming.Scores.RecordID.FromFacebookData(dict["data"]));
-            listIDs.Add (new JALMEZA.Gaming.Scores.RecordID (fbID, JALMEZA.Gaming.Scores.RecordIDTypes.FACEBOOKID));
-            JALMEZA.Gaming.Scores.Record[] records = JALMEZA.Gaming.Scores.RequestByID(listIDs.ToArray(), 50, JALMEZA.Gaming.Scores.OrderTypes.HIGHESTFIRST);
+            listIDs.Add (new JALMEZA.Gaming.Scores.RecordID (fbID, JALMEZA.Gaming.Scores.RecordIDTypes.FacebookID));
+            JALMEZA.Gaming.Scores.Record[] records = JALMEZA.Gaming.Scores.RequestByID(listIDs.ToArray(), 50, JALMEZA.Gaming.Scores.OrderTypes.Highest);
 
             // Cleared only after a successful reply, so a failed request keeps the previous list.
             allFBFriends.Clear();

@@ -100,7 +100,7 @@ public class GUIManager : MonoBehaviour
         {
             link = this.op.initer.urlRateAmz;
         }
-        if (this.op.initer.storeType == StoreType.GOOGLE)
+        if (this.op.initer.storeType == StoreType.GPlay)
         {
             link = this.op.initer.urlRateGoogle;
         }
@@ -162,7 +162,7 @@ public class GUIManager : MonoBehaviour
         if (FB.IsLoggedIn && !string.IsNullOrEmpty(fbMan.fbName) && !string.IsNullOrEmpty(fbMan.fbID))
         {
             Scores.RecordID[] rids = new Scores.RecordID[1];
-            rids[0].Type = Scores.RecordIDTypes.FACEBOOKID;
+            rids[0].Type = Scores.RecordIDTypes.FacebookID;
             rids[0].Value = this.fbMan.fbID;
             rr = Scores.Submit(this.fbMan.fbName, (uint)highScore, rids);
 
@@ -284,7 +284,7 @@ public class GUIManager : MonoBehaviour
         this.loadingLabel.SetActive(true);
         if (this.curTab == 0)
         {
-            if (this.op.gameData != null && (this.op.gameData.State == JALMEZA.Gaming.The2048.GameStates.Over || this.op.gameData.State == JALMEZA.Gaming.The2048.GameStates.Won))
+            if (this.op.gameData != null && (this.op.gameData.State == JALMEZA.Gaming.The2048.GameStates.Over || this.op.gameData.State == JALMEZA.Gaming.The2048.GameStates.Win))
             {
                 gameOverGroup.SetActive(true);
 
@@ -324,17 +324,17 @@ public class GUIManager : MonoBehaviour
         {
             int rank2048 = (int)Scores.RequestRank(
 				(uint)this.op.sc,
-				Scores.OrderTypes.HIGHESTFIRST
+				Scores.OrderTypes.Highest
             );
 
             this.labelRankW.text = "Your rank with current score: " + rank2048;
             
-            // Only records under nickname ids are listed, up to 50, highest first. Scores of
+            // Only records under device ids are listed, up to 50, highest first. Scores of
             // 999999 or more are skipped.
             Scores.Record[] records = Scores.RequestByType(
-				Scores.RecordIDTypes.ASCIINICKNAME,
+				Scores.RecordIDTypes.DeviceID,
                 50,
-                Scores.OrderTypes.HIGHESTFIRST);
+                Scores.OrderTypes.Highest);
 
             // The reset is called both before and after the text changes, so the view starts at
             // the top whatever the new content height.

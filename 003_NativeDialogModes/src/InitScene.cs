@@ -152,7 +152,7 @@ public class InitScene : MonoBehaviour
     void ProcessInfos (string allInfos)
     {
         string appIDInFile = string.Empty;
-        if (storeType == StoreType.Google || storeType == StoreType.AMZ)
+        if (storeType == StoreType.GPlay || storeType == StoreType.AMZ)
         {
             appIDInFile = "[adGOOLE]";
         }
@@ -282,7 +282,7 @@ public class InitScene : MonoBehaviour
             }
         }
         oldVersion = false;
-        if (storeType == StoreType.Google && newestGoogleVersion > currentVersion)
+        if (storeType == StoreType.GPlay && newestGoogleVersion > currentVersion)
         {
             oldVersion = true;
         }

@@ -307,9 +307,9 @@ public class Operator : MonoBehaviour
 
     void CheckGameState ()
     {
-        // The save is kept while the Active flag is clear and wiped once it is set; setting that
-        // flag also ends the game and submits the score.
-        if ((gameData.State & GameLogic.GameState.Active) == 0)
+        // The save is kept while neither Lose nor Win is set and wiped once either is; either one
+        // also ends the game and submits the score.
+        if ((gameData.State & GameStates.Over) == 0)
         {
             PlayerPrefs.SetString ("saveGame", gameData.SerializedString);
         }
@@ -317,7 +317,7 @@ public class Operator : MonoBehaviour
         {
             PlayerPrefs.SetString ("saveGame", string.Empty);
         }
-        if ((gameData.State & GameLogic.GameState.Active) > 0)
+        if ((gameData.State & GameStates.Over) > 0)
         {
             gameStarted = false;
             guiMan.buttCloseUI.SetActive (false);

@@ -1,0 +1,76 @@
+// Stand-in for the game engine's WWW (UnityEngine): a GET, or a POST of form bytes, done over real
+// HTTP in the background. The WWW_BASE setting (e.g. http://127.0.0.1:8090) takes the place of every
+// URL's scheme and host, so the code's own addresses reach a server on this machine.
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using System.Web;
+
+namespace UnityEngine
+{
+    public class WWW
+    {
+        static readonly HttpClient client = new HttpClient();
+        volatile bool done;
+        string body = string.Empty;
+        string failure;
+
+        public WWW(string url) : this(url, null)
+        {
+        }
+
+        public WWW(string url, byte[] postData)
+        {
+            Task.Run(() => Fetch(url, postData));
+        }
+
+        public bool isDone { get { return done; } }
+        /// <summary>The answer's body; empty until it has come, and on failure.</summary>
+        public string text { get { return body; } }
+        /// <summary>Null on success.</summary>
+        public string error { get { return failure; } }
+
+        async Task Fetch(string url, byte[] postData)
+        {
+            try
+            {
+                string rebase = Environment.GetEnvironmentVariable("WWW_BASE");
+                if (!string.IsNullOrEmpty(rebase))
+                {
+                    url = rebase.TrimEnd('/') + new Uri(url).PathAndQuery;
+                }
+                HttpResponseMessage response;
+                if (postData == null)
+                {
+                    response = await client.GetAsync(url);
+                }
+                else
+                {
+                    ByteArrayContent form = new ByteArrayContent(postData);
+                    form.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
+                    response = await client.PostAsync(url, form);
+                }
+                string content = await response.Content.ReadAsStringAsync();
+                if (response.IsSuccessStatusCode)
+                {
+                    body = content;
+                }
+                else
+                {
+                    failure = (int)response.StatusCode + " " + response.ReasonPhrase;
+                }
+            }
+            catch (Exception e)
+            {
+                failure = e.Message;
+            }
+            done = true;
+        }
+
+        /// <summary>Form encoding: spaces as '+', other reserved bytes as lower-case %xx.</summary>
+        public static string EscapeURL(string s) { return HttpUtility.UrlEncode(s); }
+
+        public static string UnEscapeURL(string s) { return HttpUtility.UrlDecode(s); }
+    }
+}

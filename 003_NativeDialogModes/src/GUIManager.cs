@@ -284,7 +284,7 @@ public class GUIManager : MonoBehaviour
         this.loadingLabel.SetActive(true);
         if (this.curTab == 0)
         {
-            if (this.op.gameData != null && (this.op.gameData.State == JALMEZA.Gaming.The2048.GameStates.Over || this.op.gameData.State == JALMEZA.Gaming.The2048.GameStates.Win))
+            if (this.op.gameData != null && (this.op.gameData.State == JALMEZA.Gaming.The2048.GameStates.Over || this.op.gameData.State == JALMEZA.Gaming.The2048.GameStates.Win || this.op.gameData.State == JALMEZA.Gaming.The2048.GameStates.Lose))
             {
                 gameOverGroup.SetActive(true);
 

@@ -31,7 +31,14 @@ public static partial class Game
         {
             if (commands.TryDequeue(out string command))
             {
-                Execute(command);
+                try
+                {
+                    Execute(command);
+                }
+                catch (Exception e)
+                {
+                    Debug.Log("Can't do \"" + command + "\": " + e.Message);
+                }
             }
             Wait(0);
         }

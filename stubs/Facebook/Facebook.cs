@@ -18,7 +18,7 @@ namespace Facebook
 
     public enum HttpMethod
     {
-        GET, POST, DELETE
+        GET
     }
 
     public class FBResult

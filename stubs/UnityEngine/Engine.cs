@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None, Escape, Menu, C, UpArrow, DownArrow, RightArrow, LeftArrow
+        Escape, Menu, C, UpArrow, DownArrow, RightArrow, LeftArrow
     }
 
     public static class Time

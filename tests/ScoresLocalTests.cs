@@ -45,6 +45,10 @@ public class ScoresLocalTests
         PlayerPrefs.SetString(Key, saved);
         Scores.Initialise("local-app", 10);
         Assert.Equal(new[] { "b:500:1", "d:500:1", "a:300:2", "c:300:2" }, Ranked());
+
+        Scores.SubmitLocalScore("", 400);
+        Scores.Initialise("local-app", 10);
+        Assert.Equal(new[] { "b:500:1", "d:500:1", ":400:2", "a:300:3", "c:300:3" }, Ranked());
     }
 
     [Fact]
@@ -91,6 +95,7 @@ public class ScoresLocalTests
         {
             new Dictionary<string, object> { ["id"] = "f1", ["name"] = "Ann" },
             new Dictionary<string, object> { ["id"] = "f2", ["name"] = "Bob" },
+            new Dictionary<string, object> { ["name"] = "Cid" },
             "not a friend",
         };
         Scores.RecordID[] ids = Scores.RecordID.FromFacebookData(friends);

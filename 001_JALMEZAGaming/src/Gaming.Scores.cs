@@ -51,8 +51,8 @@ namespace JALMEZA.Gaming{
             /// The from facebook data.
             /// </returns>
             public static RecordID[] FromFacebookData(object data){
-                // IDs collected before a cast fails are still returned, and data that is not a
-                // list gives an empty array.
+                // IDs collected before a cast fails or an entry lacks an id are still returned, and
+                // data that is not a list gives an empty array.
                 List<RecordID> id = new List<RecordID>();
                 try {
                     List<object> list = (List<object>)data;
@@ -64,6 +64,8 @@ namespace JALMEZA.Gaming{
                 catch(InvalidCastException){
                 }
                 catch(IndexOutOfRangeException){
+                }
+                catch(KeyNotFoundException){
                 }
 
                 return id.ToArray();
@@ -166,7 +168,7 @@ namespace JALMEZA.Gaming{
                     // the device ID.
                     RecordID id = new RecordID(DeviceID, RecordIDTypes.DeviceID);
                     for(int i=1; i<parsedString.Length; i++){
-                        string[] records = parsedString[i].Split(new string[] {"\n"}, StringSplitOptions.RemoveEmptyEntries);
+                        string[] records = parsedString[i].Split(new string[] {"\n"}, StringSplitOptions.None);
                         if (records.Length != 4) {
                             return;
                         }
@@ -368,8 +370,7 @@ namespace JALMEZA.Gaming{
         }
 
         public static void SubmitAsync(string Nickname, uint Scores){
-            // The device ID is passed again here, in addition to the one Submit always adds.
-            SubmitAsync(Nickname, Scores, new RecordID[]{new RecordID(DeviceID, RecordIDTypes.DeviceID)});
+            SubmitAsync(Nickname, Scores, new RecordID[0]);
         }
 
         public static void SubmitAsync(string Nickname, uint Scores, RecordID[] IDs){
@@ -545,14 +546,18 @@ namespace JALMEZA.Gaming{
 
         static string RequestHttp(Dictionary<string, object> data){
             byte[] encodedForm = Encoding.ASCII.GetBytes(GenerateEncodedData(data));
-            WWW request = new WWW(URI, encodedForm);
-
-            // Blocks the calling thread, polling every 100 ms until the request finishes.
-            while (!request.isDone) {
-                Thread.Sleep(100);
+            // .NET's WebClient, unlike the engine's WWW, can be used from the async methods' worker
+            // threads. It blocks the calling thread until the request finishes; a failed request
+            // gives null.
+            using (WebClient request = new WebClient()) {
+                request.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+                try {
+                    return Encoding.UTF8.GetString(request.UploadData(URI, encodedForm));
+                }
+                catch(WebException){
+                    return null;
+                }
             }
-
-            return request.text;
         }
 
         static Record[] Request(Dictionary<string, object> data){

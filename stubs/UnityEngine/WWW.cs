@@ -1,9 +1,12 @@
 // Stand-in for the game engine's WWW (UnityEngine): a GET, or a POST of form bytes, done over real
 // HTTP in the background. The WWW_BASE setting (e.g. http://127.0.0.1:8090) takes the place of every
-// URL's scheme and host, so the code's own addresses reach a server on this machine.
+// URL's scheme and host, so the code's own addresses reach a server on this machine; it does the same
+// for the process's .NET web requests to http:// addresses.
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Web;
 
@@ -15,6 +18,21 @@ namespace UnityEngine
         volatile bool done;
         string body = string.Empty;
         string failure;
+
+        [ModuleInitializer]
+        internal static void RebaseWebRequests()
+        {
+            WebRequest.RegisterPrefix("http://", new Rebased());
+        }
+
+        class Rebased : IWebRequestCreate
+        {
+            public WebRequest Create(Uri uri)
+            {
+                string rebase = Environment.GetEnvironmentVariable("WWW_BASE");
+                return WebRequest.CreateHttp(string.IsNullOrEmpty(rebase) ? uri : new Uri(rebase.TrimEnd('/') + uri.PathAndQuery));
+            }
+        }
 
         public WWW(string url) : this(url, null)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -30,7 +31,7 @@ public class GameTests : GameRun
     }
 
     [Fact]
-    public void ConfigTagsAreReadInOrderAndABadVersionLineEndsTheReading()
+    public void ConfigTagsAreReadInOrderAndABadVersionReadsAsNoUpdate()
     {
         Start();
         GameObject init = Game.Find("InitScene");
@@ -42,9 +43,14 @@ public class GameTests : GameRun
         Assert.True(scene.oldVersion);
         Assert.Equal("New version of this app is available, please update for new features!", Text("ToastLabel"));
 
-        init.SendMessage("ProcessInfos", "[versionGoogle]seven\n[gameName]Other\n");
-        Assert.Equal("My Game", scene.gameName);
-        Assert.IsType<FormatException>(EngineLoop.Errors.Single());
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        File.WriteAllText(Path.Combine(folder, "2048.txt"), "[versionGoogle]\n[gameName]Other\n[adGOOLE]ca-x\n");
+        GameServer server = Setup.StartServer(folder);
+        Start();
+        server.Stop();
+        Assert.Equal("Other", Game.Find("InitScene").GetComponent<InitScene>().gameName);
+        Assert.Contains("AdMob init: ca-x", output.ToString());
+        Assert.Empty(EngineLoop.Errors);
     }
 
     [Fact]

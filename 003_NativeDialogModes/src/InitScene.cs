@@ -187,17 +187,16 @@ public class InitScene : MonoBehaviour
             }
             else if (curLine.Contains("[versionGoogle]"))
             {
-                // int.Parse throws on an empty or non-numeric value, which ends ProcessInfos and
-                // leaves later lines unread.
-                newestGoogleVersion = int.Parse(curLine.Replace("[versionGoogle]", string.Empty));
+                // An empty or non-numeric value reads as 0, so it announces no update.
+                int.TryParse(curLine.Replace("[versionGoogle]", string.Empty), out newestGoogleVersion);
             }
             else if (curLine.Contains("[versionAMZ]"))
             {
-                newestAmzVersion = int.Parse(curLine.Replace("[versionAMZ]", string.Empty));
+                int.TryParse(curLine.Replace("[versionAMZ]", string.Empty), out newestAmzVersion);
             }
             else if (curLine.Contains("[versionApple]"))
             {
-                newestAppleVersion = int.Parse(curLine.Replace("[versionApple]", string.Empty));
+                int.TryParse(curLine.Replace("[versionApple]", string.Empty), out newestAppleVersion);
             }
             else if (curLine.Contains(appIDInFile))
             {

@@ -29,9 +29,15 @@ namespace UnityEngine
         {
             public WebRequest Create(Uri uri)
             {
-                string rebase = Environment.GetEnvironmentVariable("WWW_BASE");
-                return WebRequest.CreateHttp(string.IsNullOrEmpty(rebase) ? uri : new Uri(rebase.TrimEnd('/') + uri.PathAndQuery));
+                return WebRequest.CreateHttp(Rebase(uri));
             }
+        }
+
+        /// <summary>The address with WWW_BASE, when it is set, in place of its scheme and host.</summary>
+        static Uri Rebase(Uri uri)
+        {
+            string rebase = Environment.GetEnvironmentVariable("WWW_BASE");
+            return string.IsNullOrEmpty(rebase) ? uri : new Uri(rebase.TrimEnd('/') + uri.PathAndQuery);
         }
 
         public WWW(string url) : this(url, null)
@@ -53,21 +59,17 @@ namespace UnityEngine
         {
             try
             {
-                string rebase = Environment.GetEnvironmentVariable("WWW_BASE");
-                if (!string.IsNullOrEmpty(rebase))
-                {
-                    url = rebase.TrimEnd('/') + new Uri(url).PathAndQuery;
-                }
+                Uri target = Rebase(new Uri(url));
                 HttpResponseMessage response;
                 if (postData == null)
                 {
-                    response = await client.GetAsync(url);
+                    response = await client.GetAsync(target);
                 }
                 else
                 {
                     ByteArrayContent form = new ByteArrayContent(postData);
                     form.Headers.ContentType = new MediaTypeHeaderValue("application/x-www-form-urlencoded");
-                    response = await client.PostAsync(url, form);
+                    response = await client.PostAsync(target, form);
                 }
                 string content = await response.Content.ReadAsStringAsync();
                 if (response.IsSuccessStatusCode)

@@ -32,11 +32,11 @@ static class Setup
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "003_NativeDialogModes")))
+        while (!Directory.Exists(Path.Combine(dir.FullName, "NativeDialogModes")))
         {
             dir = dir.Parent;
         }
         Environment.SetEnvironmentVariable("WWW_BASE", "http://127.0.0.1:" + port);
-        return new GameServer(port, dataFolder ?? Path.Combine(dir.FullName, "003_NativeDialogModes", "data"));
+        return new GameServer(port, dataFolder ?? Path.Combine(dir.FullName, "NativeDialogModes", "data"));
     }
 }

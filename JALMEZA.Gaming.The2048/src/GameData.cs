@@ -8,12 +8,12 @@ namespace JALMEZA.Gaming.The2048
     /// </summary>
     public class GameData
     {
-        private uint w;
-        private uint h;
-        private int s;
-        private Title[] tl;
-        private Title[] tc;
-        private GameStates st;
+        private uint width;
+        private uint height;
+        private int score;
+        private Title[] lastTitles;
+        private Title[] currentTitles;
+        private GameStates state;
         /// <summary>
         /// This is the next ID to give a new tile. It rises with each tile created and is saved so
         /// restored games keep IDs unique.
@@ -24,69 +24,69 @@ namespace JALMEZA.Gaming.The2048
         {
             get
             {
-                return this.w;
+                return this.width;
             }
         }
         public uint Height
         {
             get
             {
-                return this.h;
+                return this.height;
             }
         }
         public Title[] LastTitles
         {
             get
             {
-                return this.tl;
+                return this.lastTitles;
             }
             internal set
             {
-                this.tl = value;
+                this.lastTitles = value;
             }
         }
         public Title[] CurrentTitles
         {
             get
             {
-                return this.tc;
+                return this.currentTitles;
             }
             internal set
             {
-                this.tc = value;
+                this.currentTitles = value;
             }
         }
         public GameStates State
         {
             get
             {
-                return this.st;
+                return this.state;
             }
             internal set
             {
-                this.st = value;
+                this.state = value;
             }
         }
         public int Score
         {
             get
             {
-                return this.s;
+                return this.score;
             }
             internal set
             {
-                this.s = value;
+                this.score = value;
             }
         }
 
         internal GameData(uint width, uint height)
         {
-            this.w = width;
-            this.h = height;
-            this.s = 0;
-            this.st = GameStates.Continue;
-            this.tl = new Title[0];
-            this.tc = new Title[0];
+            this.width = width;
+            this.height = height;
+            this.score = 0;
+            this.state = GameStates.Continue;
+            this.lastTitles = new Title[0];
+            this.currentTitles = new Title[0];
         }
         /// <summary>
         /// Writes exactly seven lines: width, height, score, state as a byte, CurrentIndex, last
@@ -98,16 +98,16 @@ namespace JALMEZA.Gaming.The2048
             get
             {
                 var _str = "";
-                _str += this.w + "\n";
-                _str += this.h + "\n";
-                _str += this.s + "\n";
-                _str += (byte)this.st + "\n";
+                _str += this.width + "\n";
+                _str += this.height + "\n";
+                _str += this.score + "\n";
+                _str += (byte)this.state + "\n";
                 _str += this.CurrentIndex + "\n";
-                if (this.tl.Length > 0)
+                if (this.lastTitles.Length > 0)
                 {
-                    for (var i = 0; i < this.tl.Length; i++)
+                    for (var i = 0; i < this.lastTitles.Length; i++)
                     {
-                        _str += this.tl[i].ID + "," + this.tl[i].X + "," + this.tl[i].Y + "," + this.tl[i].Value + "|";
+                        _str += this.lastTitles[i].ID + "," + this.lastTitles[i].X + "," + this.lastTitles[i].Y + "," + this.lastTitles[i].Value + "|";
                     }
                     // Drops the trailing "|" and ends the line, so the current-tiles line follows.
                     _str = _str.Substring(0, _str.Length - 1) + "\n";
@@ -116,11 +116,11 @@ namespace JALMEZA.Gaming.The2048
                 {
                     _str += "\n";
                 }
-                if (this.tc.Length > 0)
+                if (this.currentTitles.Length > 0)
                 {
-                    for (var i = 0; i < this.tc.Length; i++)
+                    for (var i = 0; i < this.currentTitles.Length; i++)
                     {
-                        _str += this.tc[i].ID + "," + this.tc[i].X + "," + this.tc[i].Y + "," + this.tc[i].Value + "|";
+                        _str += this.currentTitles[i].ID + "," + this.currentTitles[i].X + "," + this.currentTitles[i].Y + "," + this.currentTitles[i].Value + "|";
                     }
                 }
                 else
@@ -141,8 +141,7 @@ namespace JALMEZA.Gaming.The2048
         /// </summary>
         public static GameData Deserialize(string data)
         {
-            var _data = data;
-            var _parts = _data.Split(new string[] {"\n"}, StringSplitOptions.None);
+            var _parts = data.Split(new string[] {"\n"}, StringSplitOptions.None);
             if (_parts.Length != 7)
             {
                 return null;
@@ -151,36 +150,36 @@ namespace JALMEZA.Gaming.The2048
             {
                 var _w = uint.Parse(_parts[0]);
                 var _h = uint.Parse(_parts[1]);
-                var _r = new GameData(_w, _h);
-                _r.s = int.Parse(_parts[2]);
-                _r.st = (GameStates)byte.Parse(_parts[3]);
-                _r.CurrentIndex = int.Parse(_parts[4]);
-                var _l = new List<Title>();
+                var _game = new GameData(_w, _h);
+                _game.score = int.Parse(_parts[2]);
+                _game.state = (GameStates)byte.Parse(_parts[3]);
+                _game.CurrentIndex = int.Parse(_parts[4]);
+                var _titles = new List<Title>();
                 // RemoveEmptyEntries lets an empty tile line load as no tiles.
-                var _sps = _parts[5].Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-                for (var i = 0; i < _sps.Length; i++)
+                var _titleTexts = _parts[5].Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                for (var i = 0; i < _titleTexts.Length; i++)
                 {
-                    var _sp = _sps[i].Split(new string[] { "," }, StringSplitOptions.None);
-                    if (_sp.Length != 4)
+                    var _fields = _titleTexts[i].Split(new string[] { "," }, StringSplitOptions.None);
+                    if (_fields.Length != 4)
                     {
                         return null;
                     }
-                    _l.Add(new Title(int.Parse(_sp[0]), int.Parse(_sp[1]), int.Parse(_sp[2]), int.Parse(_sp[3])));
+                    _titles.Add(new Title(int.Parse(_fields[0]), int.Parse(_fields[1]), int.Parse(_fields[2]), int.Parse(_fields[3])));
                 }
-                _r.tl = _l.ToArray();
-                _sps = _parts[6].Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-                _l.Clear();
-                for (var i = 0; i < _sps.Length; i++)
+                _game.lastTitles = _titles.ToArray();
+                _titleTexts = _parts[6].Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                _titles.Clear();
+                for (var i = 0; i < _titleTexts.Length; i++)
                 {
-                    var _sp = _sps[i].Split(new string[] { "," }, StringSplitOptions.None);
-                    if (_sp.Length != 4)
+                    var _fields = _titleTexts[i].Split(new string[] { "," }, StringSplitOptions.None);
+                    if (_fields.Length != 4)
                     {
                         return null;
                     }
-                    _l.Add(new Title(int.Parse(_sp[0]), int.Parse(_sp[1]), int.Parse(_sp[2]), int.Parse(_sp[3])));
+                    _titles.Add(new Title(int.Parse(_fields[0]), int.Parse(_fields[1]), int.Parse(_fields[2]), int.Parse(_fields[3])));
                 }
-                _r.tc = _l.ToArray();
-                return _r;
+                _game.currentTitles = _titles.ToArray();
+                return _game;
             }
             catch (FormatException)
             {

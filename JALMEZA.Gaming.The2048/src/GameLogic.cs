@@ -34,25 +34,25 @@ namespace JALMEZA.Gaming.The2048
         public static GameData GenerateNewGame(uint initialTitles, uint width, uint height)
         {
             // This array marks which cells are already taken.
-            var _titles = new uint[width, height]; // 已填 1 ; 未填 0
+            var _taken = new uint[width, height]; // 已填 1 ; 未填 0
             // Capping the count at the number of cells keeps the retry loop below from spinning
             // forever.
             initialTitles = Math.Min(initialTitles, width * height);
-            var _tl = new List<Title>();
+            var _titles = new List<Title>();
             var _data = new GameData(width, height);
             // A random pick that lands on a taken cell is discarded and drawn again.
             while (initialTitles > 0)
             {
                 var _x = GameLogic.RandGenerator.Next((int)width);
                 var _y = GameLogic.RandGenerator.Next((int)height);
-                if (_titles[_x, _y] == 0)
+                if (_taken[_x, _y] == 0)
                 {
-                    _titles[_x, _y] = 1;
-                    _tl.Add(new Title(_data.CurrentIndex++, _x, _y, 2));
+                    _taken[_x, _y] = 1;
+                    _titles.Add(new Title(_data.CurrentIndex++, _x, _y, 2));
                     initialTitles--;
                 }
             }
-            _data.CurrentTitles = _tl.ToArray();
+            _data.CurrentTitles = _titles.ToArray();
             return _data;
         }
         /// <summary>
@@ -81,18 +81,18 @@ namespace JALMEZA.Gaming.The2048
             }
             data.LastTitles = _pTitles.ToArray();
             int counter = 0;
-            bool MSinvert;
+            bool swapAxes;
             int xSize, ySize;
             int xMove, yMove;
             int xStartPosition, yStartPosition;
             int add;
-            // Up and Down swap the axes (MSinvert): the outer loop walks columns and the inner
+            // Up and Down swap the axes (swapAxes): the outer loop walks columns and the inner
             // loop walks Y. Traversal starts at the wall the tiles move toward, and add is the
             // step toward that wall.
             switch (interaction)
             {
                 case Interactions.Left:
-                    MSinvert = false;
+                    swapAxes = false;
                     ySize = (int)data.Height;
                     xSize = (int)data.Witdh;
                     yMove = 1;
@@ -102,7 +102,7 @@ namespace JALMEZA.Gaming.The2048
                     add = -1;
                     break;
                 case Interactions.Right:
-                    MSinvert = false;
+                    swapAxes = false;
                     ySize = (int)data.Height;
                     xSize = (int)data.Witdh;
                     yMove = 1;
@@ -112,7 +112,7 @@ namespace JALMEZA.Gaming.The2048
                     add = 1;
                     break;
                 case Interactions.Up:
-                    MSinvert = true;
+                    swapAxes = true;
                     ySize = (int)data.Witdh;
                     xSize = (int)data.Height;
                     yMove = 1;
@@ -122,7 +122,7 @@ namespace JALMEZA.Gaming.The2048
                     add = -1;
                     break;
                 default:
-                    MSinvert = true;
+                    swapAxes = true;
                     ySize = (int)data.Witdh;
                     xSize = (int)data.Height;
                     yMove = 1;
@@ -132,9 +132,8 @@ namespace JALMEZA.Gaming.The2048
                     add = 1;
                     break;
             }
-            // Despite the name, this flag also becomes true when a tile only slides, so any change
-            // to the board allows a new tile.
-            bool hasMerge = false;
+            // Set when a tile slides or merges, so any change to the board allows a new tile.
+            bool hasChanged = false;
             for (int i = yStartPosition; i < ySize && i >= 0; i += yMove)
             {
                 // counter adds up the empty cells passed so far in this row. Each tile shifts by
@@ -143,11 +142,11 @@ namespace JALMEZA.Gaming.The2048
                 counter = 0;
                 for (int ii = xStartPosition; ii < xSize && ii >= 0; ii += xMove)
                 {
-                    var _x = MSinvert ? i : ii;
-                    var _y = MSinvert ? ii : i;
+                    var _x = swapAxes ? i : ii;
+                    var _y = swapAxes ? ii : i;
                     // This picks which coordinate gets shifted: Y for vertical moves, X for
                     // horizontal ones.
-                    var _i = MSinvert ? 1 : 0;
+                    var _i = swapAxes ? 1 : 0;
                     if (_map[_x, _y] == null)
                     {
                         counter += add;
@@ -157,7 +156,7 @@ namespace JALMEZA.Gaming.The2048
                         _map[_x, _y][_i] += counter;
                         if (counter != 0)
                         {
-                            hasMerge = true;
+                            hasChanged = true;
                         }
                     }
                 }
@@ -183,15 +182,15 @@ namespace JALMEZA.Gaming.The2048
                 {
                     if (ii + xMove < xSize && ii + xMove >= 0)
                     {
-                        var _x = MSinvert ? i : ii;
-                        var _y = MSinvert ? ii : i;
-                        var _x0 = MSinvert ? _x : _x + xMove;
-                        var _y0 = MSinvert ? _y + xMove : _y;
+                        var _x = swapAxes ? i : ii;
+                        var _y = swapAxes ? ii : i;
+                        var _x0 = swapAxes ? _x : _x + xMove;
+                        var _y0 = swapAxes ? _y + xMove : _y;
                         if (_titles[_x, _y] != null && _titles[_x0, _y0] != null && _titles[_x, _y].Value == _titles[_x0, _y0].Value)
                         {
                             _titles[_x, _y].Value = 0;
                             _titles[_x0, _y0].Value *= 2;
-                            hasMerge = true;
+                            hasChanged = true;
                             // The score gains the value of the tile created by the merge.
                             _score += _titles[_x0, _y0].Value;
                             // Win is set only when a merge produces exactly 2048. The game is not
@@ -202,7 +201,7 @@ namespace JALMEZA.Gaming.The2048
                             }
                             for (int iii = ii + xMove; iii < xSize && iii >= 0; iii += xMove)
                             {
-                                if (MSinvert)
+                                if (swapAxes)
                                 {
                                     if (_titles[_x, iii] != null)
                                     {
@@ -243,20 +242,20 @@ namespace JALMEZA.Gaming.The2048
                 }
             }
             // This collects the empty cells after the slide and merge.
-            var _sats = new List<int[]>();
+            var _emptyCells = new List<int[]>();
             for (int i = 0; i < data.Witdh; i++)
             {
                 for (int ii = 0; ii < data.Height; ii++)
                 {
                     if (_titles[i, ii] == null)
                     {
-                        _sats.Add(new int[] { i, ii });
+                        _emptyCells.Add(new int[] { i, ii });
                     }
                 }
             }
             // On a full board, every cell is non-null, so the neighbour checks cannot hit null.
             // Lose is set only when no two horizontal or vertical neighbours are equal.
-            if (_sats.Count == 0)
+            if (_emptyCells.Count == 0)
             {
                 var _continue = true;
                 for (var i = 0; i < data.Witdh; i++)
@@ -275,13 +274,12 @@ namespace JALMEZA.Gaming.The2048
                     data.State |= GameStates.Lose;
                 }
             }
-            else if (hasMerge)
+            else if (hasChanged)
             {
                 // The new tile goes on a random empty cell. Its value is 2 with chance 2/3 and 4
                 // otherwise.
-                var _index = GameLogic.RandGenerator.Next(_sats.Count);
-                var _title = new Title(data.CurrentIndex++, _sats[_index][0], _sats[_index][1], GameLogic.RandGenerator.Next(3) < 2 ? 2 : 4);
-                _cTitles.Add(_title);
+                var _index = GameLogic.RandGenerator.Next(_emptyCells.Count);
+                _cTitles.Add(new Title(data.CurrentIndex++, _emptyCells[_index][0], _emptyCells[_index][1], GameLogic.RandGenerator.Next(3) < 2 ? 2 : 4));
             }
             data.CurrentTitles = _cTitles.ToArray();
             data.Score += _score;

@@ -369,15 +369,15 @@ namespace JALMEZA.Gaming{
             return results.ToArray();
         }
 
-        public static void SubmitAsync(string Nickname, uint Scores){
-            SubmitAsync(Nickname, Scores, new RecordID[0]);
+        public static void SubmitAsync(string Nickname, uint Score){
+            SubmitAsync(Nickname, Score, new RecordID[0]);
         }
 
-        public static void SubmitAsync(string Nickname, uint Scores, RecordID[] IDs){
+        public static void SubmitAsync(string Nickname, uint Score, RecordID[] IDs){
             // Runs on a new thread. OnSubmitted is raised from that thread, not from Unity's main
             // thread.
             Thread t = new Thread(SubmitASyncThread);
-            t.Start(new object[] {Nickname, Scores, IDs});
+            t.Start(new object[] {Nickname, Score, IDs});
         }
         #endregion
 
@@ -413,7 +413,7 @@ namespace JALMEZA.Gaming{
             data["NOR"] = NoOfRecords;
             data["sort"] = (byte)Sort;
             // The flags are sent as a byte. All is 15, so every combination fits.
-            data["types"] = (byte)(uint)TypeFlag;
+            data["types"] = (byte)TypeFlag;
 
             return Request(data);
         }
@@ -474,7 +474,7 @@ namespace JALMEZA.Gaming{
             Dictionary<string, object> data = new Dictionary<string, object>();
             data["NOR"] = NoOfRecords;
             data["sort"] = (byte)Sort;
-            data["types"] = (byte)(uint)TypeFlag;
+            data["types"] = (byte)TypeFlag;
 
             Thread t = new Thread(RequestASyncThread);
             t.Start(data);

@@ -146,8 +146,7 @@ public class FBManager : MonoBehaviour
             for (int i = 0; i < records.Length; i++)
             {
                 JALMEZA.Gaming.Scores.Record rs = records[i];
-                FBfriend ff = new FBfriend(rs.ID, rs.Nickname, rs.Score);
-                allFBFriends.Add(ff);
+                allFBFriends.Add(new FBfriend(rs.ID, rs.Nickname, rs.Score));
             }
         }
         print ("FB LOGIN RESULT: " + isFBLoggedIn + " | " + fbName + " | " + fbID);
@@ -284,7 +283,6 @@ public class FBManager : MonoBehaviour
     {
         // The same method serves as the login callback and the direct call, so the result argument
         // is never read.
-        FacebookDelegate callback = this.ChallengeCallback;
         FB.AppRequest(message: "I challenge you to brake my highscore in " + this.op.initer.gameName + "!",
             to: null,
             filters: string.Empty,
@@ -292,7 +290,7 @@ public class FBManager : MonoBehaviour
             maxRecipients: null,
             data: string.Empty,
             title: "Select friends to challenge",
-            callback: callback
+            callback: this.ChallengeCallback
         );
 
     }

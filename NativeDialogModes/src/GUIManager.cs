@@ -322,7 +322,7 @@ public class GUIManager : MonoBehaviour
         }
         else if (this.curTab == 1)
         {
-            int rank2048 = (int)Scores.RequestRank(
+            uint rank2048 = Scores.RequestRank(
 				(uint)this.op.sc,
 				Scores.OrderTypes.Highest
             );
@@ -423,8 +423,7 @@ public class GUIManager : MonoBehaviour
         {
             for (int i = 0; i < this.op.chievos.Count; i++)
             {
-                ChievoObj chiObj;
-                chiObj = NGUITools.AddChild(this.chieParent.gameObject, chiePrefab).GetComponent<ChievoObj>();
+                ChievoObj chiObj = NGUITools.AddChild(this.chieParent.gameObject, chiePrefab).GetComponent<ChievoObj>();
 
                 chiObj.name = this.op.chievos[i].name;
                 chiObj.description = this.op.chievos[i].description;

@@ -194,14 +194,14 @@ public class Operator : MonoBehaviour
             {
                 GameObject comp = NGUITools.AddChild (slotsParent.gameObject, unitPrefab.gameObject);
                 comp.SetActive(true);
-                UnitObj comp2 = comp.GetComponent<UnitObj> ();
-                comp2.value = curTitles[ii].Value;
+                UnitObj unit = comp.GetComponent<UnitObj> ();
+                unit.value = curTitles[ii].Value;
                 comp.transform.localPosition = new Vector2(allPosX[curTitles[ii].X], allPosX[curTitles[ii].Y]);
-                comp2.destination = new Vector2(allPosX[curTitles[ii].X], allPosX[curTitles[ii].Y]);
-                comp2.canAnim = guiMan.canAnim;
-                comp2.theme = guiMan.theme;
-                comp2.Execute(lastDir);
-                allUnits.Add(curTitles[ii].ID, comp2);
+                unit.destination = new Vector2(allPosX[curTitles[ii].X], allPosX[curTitles[ii].Y]);
+                unit.canAnim = guiMan.canAnim;
+                unit.theme = guiMan.theme;
+                unit.Execute(lastDir);
+                allUnits.Add(curTitles[ii].ID, unit);
             }
         }
         sc = gameData.Score;

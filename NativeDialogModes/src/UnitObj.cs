@@ -63,7 +63,6 @@ public class UnitObj : MonoBehaviour {
 			}
 		}	
 
-		twPos = null;
 		// A fresh TweenPosition is added per move; Anim destroys it after the slide ends.
 		twPos = gameObject.AddComponent<TweenPosition>();
 		twPos.from = transform.localPosition;
@@ -96,7 +95,7 @@ public class UnitObj : MonoBehaviour {
 				op.Invoke("ScoreHaptic", 0.2f);
 				if (canAnim){
 					yield return new WaitForSeconds(0.2f);
-					GameObject go = (GameObject)NGUITools.AddChild(scoreParent, scorePrefab);
+					GameObject go = NGUITools.AddChild(scoreParent, scorePrefab);
 					go.transform.localPosition = destination;
 					go.SetActive(true);
 					go.SendMessage("ShowScore", value);
